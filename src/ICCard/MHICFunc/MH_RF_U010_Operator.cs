@@ -61,6 +61,8 @@ namespace LocalService.Service.ICCard.MHICFunc
 
         public MH_RF_U010_Operator() : base("mwhrf_bj.dll"){ }
 
+        protected MH_RF_U010_Operator(string dllName) : base(dllName) { }
+
         /// <summary>
         /// Returns true or throws; it never returns false.
         /// </summary>
@@ -259,7 +261,7 @@ namespace LocalService.Service.ICCard.MHICFunc
         /// UnLoadDll at the end of each operation. When an export is missing, the wrapper returns
         /// 100.
         /// </summary>
-        private int rf_usbopen()
+        protected virtual int rf_usbopen()
         {
             MH_RF_U010_rf_usbopen = Invoke("rf_usbopen", typeof(MH_RF_U010_rf_usbopenDelegate)) as MH_RF_U010_rf_usbopenDelegate;
             if (MH_RF_U010_rf_usbopen != null) return MH_RF_U010_rf_usbopen();
@@ -286,7 +288,7 @@ namespace LocalService.Service.ICCard.MHICFunc
         /// <summary>
         /// UnLoadDll runs even when the rf_usbclose export is not found.
         /// </summary>
-        private short rf_usbclose(int icdev)
+        protected virtual short rf_usbclose(int icdev)
         {
             short result = 100;
             HCE300_rf_usbclose = Invoke("rf_usbclose", typeof(MH_RF_U010_rf_usbcloseDelegate)) as MH_RF_U010_rf_usbcloseDelegate;
