@@ -128,7 +128,7 @@ namespace LocalService.Service.ICCard
         public static string GetCurDirectory()
         {
             string strFile = Assembly.GetExecutingAssembly().CodeBase;
-            strFile = strFile.Substring(8, strFile.Length - 8);
+            strFile = new Uri(strFile).LocalPath;
             return Path.GetDirectoryName(strFile);
         }
 

@@ -177,8 +177,10 @@ namespace LocalService.Service.ICCard.HCE300
             return Handle(new Func<int, bool>(icdev =>
             {
                 // Only cardStr1 is written, to track CardArea, and the other strings are ignored.
-                // A null cardStr1 makes GetBytes throw ArgumentNullException.
+                // A null cardStr1 makes GetBytes throw ArgumentNullException. The reader takes the
+                // buffer as text up to its NUL, so one more zero byte ends it.
                 byte[] d2 = System.Text.Encoding.Default.GetBytes(cardStr1);
+                Array.Resize(ref d2, d2.Length + 1);
                 icdev = Write(CardArea, d2);
                 if (!IsSuccess(icdev)) throw new Exception("写卡失败,"+Message);
                 return true;

@@ -184,12 +184,13 @@ namespace LocalService.Service.ICCard.YLE280
 
         /// <summary>
         /// The first argument is a block number, not a sector. A null value is written as empty,
-        /// and surrounding spaces are trimmed before encoding.
+        /// and surrounding spaces are trimmed before encoding. The reader takes the buffer as text
+        /// up to its NUL, so one ends it.
         /// </summary>
         private bool WriteBlock(int CardArea, string value)
         {
             value = ((value == null) ? "" : value);
-            byte[] writeBuff = System.Text.Encoding.Default.GetBytes(value.Trim());
+            byte[] writeBuff = System.Text.Encoding.Default.GetBytes(value.Trim() + "\0");
             st = YLE280_WriteBlock(CardArea, writeBuff, 0);
             if (st != 0)
             {
