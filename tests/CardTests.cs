@@ -25,6 +25,33 @@ namespace LocalService.Tests
         }
 
         [Fact]
+        public void Write_then_Read_on_the_serial_MH_reader_gives_the_three_strings_back()
+        {
+            var written = Client.Ask("Write", Client.Card("2", 5, port: "1", cardStr1: "serial", cardStr2: "9600", cardStr3: "baud"));
+            var read = Client.Ask("Read", Client.Card("2", 5, port: "1"));
+
+            Assert.Equal(0, (int)written["code"]);
+            Assert.Equal(0, (int)read["code"]);
+            Assert.Equal("serial", (string)read["Data"]["cardStr1"]);
+            Assert.Equal("9600", (string)read["Data"]["cardStr2"]);
+            Assert.Equal("baud", (string)read["Data"]["cardStr3"]);
+        }
+
+        [Theory]
+        [InlineData("1")]
+        [InlineData("3")]
+        [InlineData("4")]
+        public void A_card_written_through_type_6_reads_back_through_another_reader(string deviceType)
+        {
+            Client.Ask("Write", Client.Card("6", 6, cardStr1: "for type " + deviceType, cardStr2: "", cardStr3: "end"));
+            var read = Client.Ask("Read", Client.Card(deviceType, 6));
+
+            Assert.Equal(0, (int)read["code"]);
+            Assert.Equal("for type " + deviceType, (string)read["Data"]["cardStr1"]);
+            Assert.Equal("end", (string)read["Data"]["cardStr3"]);
+        }
+
+        [Fact]
         public void Write_then_Read_on_the_magnetic_reader_gives_the_track_back()
         {
             var written = Client.Ask("Write", Client.Card("7", 2, password: null, cardStr1: "track two;1234"));
