@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Net.WebSockets;
@@ -16,13 +15,8 @@ namespace LocalService.Tests
     /// </summary>
     public static class Client
     {
-        private static readonly HttpClient http = new HttpClient();
-
-        static Client()
-        {
-            // The service's certificate is made by start.sh for this machine alone.
-            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
-        }
+        // The service's certificate is made by start.sh for this machine alone.
+        private static readonly HttpClient http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => true });
 
         public static JObject Card(string deviceType, int sector, string password = "ffffffffffff", string port = "0",
             string cardStr1 = null, string cardStr2 = null, string cardStr3 = null)

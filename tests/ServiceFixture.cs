@@ -34,6 +34,7 @@ namespace LocalService.Tests
             start.EnvironmentVariables["SIMCARD_FILE"] = cardFile;
             service = Process.Start(start);
             WaitForPort(19235);
+            WaitForPort(19236);
         }
 
         /// <summary>
