@@ -12,6 +12,7 @@ namespace LocalService.Tests
         [Theory]
         [InlineData("5", 1)]
         [InlineData("6", 2)]
+        [InlineData("2", 5)]
         public void Write_then_Read_gives_the_three_strings_back(string deviceType, int sector)
         {
             var written = Client.Ask("Write", Client.Card(deviceType, sector, cardStr1: "alpha", cardStr2: "beta two", cardStr3: "gamma"));
@@ -22,19 +23,6 @@ namespace LocalService.Tests
             Assert.Equal("alpha", (string)read["Data"]["cardStr1"]);
             Assert.Equal("beta two", (string)read["Data"]["cardStr2"]);
             Assert.Equal("gamma", (string)read["Data"]["cardStr3"]);
-        }
-
-        [Fact]
-        public void Write_then_Read_on_the_serial_MH_reader_gives_the_three_strings_back()
-        {
-            var written = Client.Ask("Write", Client.Card("2", 5, port: "1", cardStr1: "serial", cardStr2: "9600", cardStr3: "baud"));
-            var read = Client.Ask("Read", Client.Card("2", 5, port: "1"));
-
-            Assert.Equal(0, (int)written["code"]);
-            Assert.Equal(0, (int)read["code"]);
-            Assert.Equal("serial", (string)read["Data"]["cardStr1"]);
-            Assert.Equal("9600", (string)read["Data"]["cardStr2"]);
-            Assert.Equal("baud", (string)read["Data"]["cardStr3"]);
         }
 
         [Theory]

@@ -44,7 +44,7 @@ namespace System.Web.Http.SelfHost
                 {
                     return;
                 }
-                Task answer = Task.Run(() => Answer(context));
+                _ = Task.Run(() => Answer(context));
             }
         }
 
