@@ -15,9 +15,14 @@ static int open_device(void)
     return device;
 }
 
+static int is_open(int icdev)
+{
+    return device != 0 && icdev == device;
+}
+
 static int close_device(int icdev)
 {
-    if (device == 0 || icdev != device)
+    if (!is_open(icdev))
         return -1;
     device = 0;
     selected = 0;
@@ -53,19 +58,19 @@ short rf_exit(int icdev)
 
 short rf_beep(int icdev, int msec)
 {
-    return icdev == device && device != 0 && msec >= 0 ? 0 : -1;
+    return is_open(icdev) && msec >= 0 ? 0 : -1;
 }
 
 short rf_card(int icdev, int mode, unsigned char *snr)
 {
-    if (icdev != device || device == 0)
+    if (!is_open(icdev))
         return -1;
     return (short)m1_select(snr);
 }
 
 short rf_load_key(int icdev, int mode, int secnr, const unsigned char *keybuff)
 {
-    if (icdev != device || device == 0 || secnr < 0 || secnr >= CARD_BLOCKS / 4)
+    if (!is_open(icdev) || secnr < 0 || secnr >= CARD_BLOCKS / 4)
         return -1;
     memcpy(loadedKeys[secnr], keybuff, 6);
     return 0;
@@ -73,21 +78,21 @@ short rf_load_key(int icdev, int mode, int secnr, const unsigned char *keybuff)
 
 short rf_authentication(int icdev, int mode, int secnr)
 {
-    if (icdev != device || device == 0 || secnr < 0 || secnr >= CARD_BLOCKS / 4)
+    if (!is_open(icdev) || secnr < 0 || secnr >= CARD_BLOCKS / 4)
         return -1;
     return (short)m1_authenticate(secnr, loadedKeys[secnr]);
 }
 
 short rf_read(int icdev, int blocknr, unsigned char *databuff)
 {
-    if (icdev != device || device == 0)
+    if (!is_open(icdev))
         return -1;
     return (short)m1_read(blocknr, databuff);
 }
 
 short rf_write(int icdev, int blocknr, const unsigned char *databuff)
 {
-    if (icdev != device || device == 0)
+    if (!is_open(icdev))
         return -1;
     return (short)m1_write(blocknr, databuff);
 }
