@@ -15,12 +15,12 @@ namespace LocalService.Tests
         [InlineData("2", 5)]
         public void Write_then_Read_gives_the_three_strings_back(string deviceType, int sector)
         {
-            var written = Client.Ask("Write", Client.Card(deviceType, sector, cardStr1: "alpha", cardStr2: "beta two", cardStr3: "gamma"));
+            var written = Client.Ask("Write", Client.Card(deviceType, sector, cardStr1: "a whole block 16", cardStr2: "beta two", cardStr3: "gamma"));
             var read = Client.Ask("Read", Client.Card(deviceType, sector));
 
             Assert.Equal(0, (int)written["code"]);
             Assert.Equal(0, (int)read["code"]);
-            Assert.Equal("alpha", (string)read["Data"]["cardStr1"]);
+            Assert.Equal("a whole block 16", (string)read["Data"]["cardStr1"]);
             Assert.Equal("beta two", (string)read["Data"]["cardStr2"]);
             Assert.Equal("gamma", (string)read["Data"]["cardStr3"]);
         }
@@ -91,16 +91,27 @@ namespace LocalService.Tests
         }
 
         [Theory]
-        [InlineData("6", "ffffffffffff", "IC卡密码错误!")]
-        [InlineData("6", ServiceFixture.LockedKey, null)]
-        [InlineData("5", "ffffffffffff", "IC卡密码校验错误!异常状态：1")]
-        [InlineData("5", "zzzzzz", "读卡密码不符合规则，密码必须在0 ~ 9, a ~ f范围内。")]
-        public void A_sector_with_its_own_key_opens_only_with_that_CardPassword(string deviceType, string password, string message)
+        [InlineData("Read", "6", "ffffffffffff", "IC卡密码错误!")]
+        [InlineData("Read", "6", ServiceFixture.LockedKey, null)]
+        [InlineData("Read", "5", "ffffffffffff", "IC卡密码校验错误!异常状态：1")]
+        [InlineData("Write", "5", "ffffffffffff", "IC卡密码校验错误!异常状态：1")]
+        [InlineData("Read", "5", "zzzzzz", "读卡密码不符合规则，密码必须在0 ~ 9, a ~ f范围内。")]
+        public void A_sector_with_its_own_key_opens_only_with_that_CardPassword(string type, string deviceType, string password, string message)
         {
-            var reply = Client.Ask("Read", Client.Card(deviceType, ServiceFixture.LockedSector, password));
+            var reply = Client.Ask(type, Client.Card(deviceType, ServiceFixture.LockedSector, password));
+            var after = Client.Ask("Read", Client.Card(deviceType, ServiceFixture.LockedSector, ServiceFixture.LockedKey));
 
             Assert.Equal(message == null ? 0 : 1, (int)reply["code"]);
             Assert.Equal(message, (string)reply["errmsg"]);
+            Assert.Equal(0, (int)after["code"]);
+        }
+
+        [Fact]
+        public void A_sector_with_the_default_key_opens_whatever_the_CardPassword()
+        {
+            var reply = Client.Ask("Read", Client.Card("6", 9, "000000000000"));
+
+            Assert.Equal(0, (int)reply["code"]);
         }
 
         [Theory]

@@ -5,7 +5,8 @@
 
 static int device;
 static int nextDevice;
-static unsigned char loadedKeys[CARD_BLOCKS / 4][6];
+/* The reader's key slots: rf_load_key fills the one its mode names, rf_authentication uses it. */
+static unsigned char loadedKeys[8][CARD_BLOCKS / 4][6];
 
 static int open_device(void)
 {
@@ -70,17 +71,17 @@ short rf_card(int icdev, int mode, unsigned char *snr)
 
 short rf_load_key(int icdev, int mode, int secnr, const unsigned char *keybuff)
 {
-    if (!is_open(icdev) || secnr < 0 || secnr >= CARD_BLOCKS / 4)
+    if (!is_open(icdev) || mode < 0 || mode >= 8 || secnr < 0 || secnr >= CARD_BLOCKS / 4)
         return -1;
-    memcpy(loadedKeys[secnr], keybuff, 6);
+    memcpy(loadedKeys[mode][secnr], keybuff, 6);
     return 0;
 }
 
 short rf_authentication(int icdev, int mode, int secnr)
 {
-    if (!is_open(icdev) || secnr < 0 || secnr >= CARD_BLOCKS / 4)
+    if (!is_open(icdev) || mode < 0 || mode >= 8 || secnr < 0 || secnr >= CARD_BLOCKS / 4)
         return -1;
-    return (short)m1_authenticate(secnr, loadedKeys[secnr]);
+    return (short)m1_authenticate(secnr, loadedKeys[mode][secnr]);
 }
 
 short rf_read(int icdev, int blocknr, unsigned char *databuff)

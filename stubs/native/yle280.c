@@ -5,9 +5,10 @@
 static int opened;
 static unsigned char transKeys[CARD_BLOCKS / 4][6];
 
+/* A port that is already open can't be opened again until it is closed. */
 int YLE280_Open(int inComPort)
 {
-    if (inComPort < 0)
+    if (inComPort < 0 || opened)
         return 1;
     opened = 1;
     selected = 0;
@@ -41,27 +42,28 @@ int YLE280_PlayBuzzer(int inTime)
     return opened && inTime >= 0 ? 0 : 1;
 }
 
+/* A card whose authentication failed has fallen back to idle and does not answer the halt. */
 int YLE280_HaltCard(void)
 {
-    if (!opened)
+    if (!opened || !selected || authSector < 0)
         return 1;
     selected = 0;
     authSector = -1;
     return 0;
 }
 
-/* Key text in, up to its NUL; at most one six-byte key out. */
+/* Hex text in, up to its NUL; a byte out for each pair of hex digits. */
 int UB_Str2Hex(const unsigned char *inStr, unsigned char *outHex)
 {
-    return from_hex(inStr, outHex, 6);
+    return from_hex(inStr, outHex, (int)(strlen((const char *)inStr) / 2));
 }
 
-/* Hex text out, at most inLen characters: the caller's buffer holds as many as the input. */
+/* inLen bytes in, 2 * inLen hex characters out. */
 int UB_Hex2Str(const unsigned char *inHex, int inLen, unsigned char *outStr)
 {
     if (inLen < 0)
         return 1;
-    to_hex(inHex, outStr, inLen / 2);
+    to_hex(inHex, outStr, inLen);
     return 0;
 }
 
@@ -85,12 +87,8 @@ int YLE280_ReadBlock(int inBlockNo, unsigned char *readBuff, int inMode)
     return opened ? m1_read(inBlockNo, readBuff) : 1;
 }
 
-/* The text handed in is read up to its NUL, at most one block. */
+/* writeBuff is one whole block. */
 int YLE280_WriteBlock(int inBlockNo, const unsigned char *writeBuff, int inMode)
 {
-    unsigned char block[BLOCK_BYTES] = {0};
-    if (!opened)
-        return 1;
-    memcpy(block, writeBuff, strnlen((const char *)writeBuff, BLOCK_BYTES));
-    return m1_write(inBlockNo, block);
+    return opened ? m1_write(inBlockNo, writeBuff) : 1;
 }

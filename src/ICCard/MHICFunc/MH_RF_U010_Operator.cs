@@ -96,7 +96,7 @@ namespace LocalService.Service.ICCard.MHICFunc
                 a_hex(key, buffer, 12);
                 //3. 装载密码
                 rf_load_key(icdev, 0, CardArea, buffer);
-                result = rf_authentication(icdev, 0x01, CardArea);
+                result = rf_authentication(icdev, 0x00, CardArea);
                 // The fixed key is always tried first, and CardPassword only when that fails.
                 // CardPassword must hold at least 12 ASCII characters, since 12 are converted.
                 if (result != 0) //如果用第一区的id密码装载失败，则用自定义的密码
@@ -106,8 +106,7 @@ namespace LocalService.Service.ICCard.MHICFunc
                     key1 = Encoding.ASCII.GetBytes(CardPassword);
                     a_hex(key1, buffer1, 12);
                     // The card is requested again before the second key is loaded, so the retry
-                    // starts from a new selection. This attempt authenticates with mode 0x00, not
-                    // 0x01.
+                    // starts from a new selection.
                     rf_card(icdev, mode, snr);
                     rf_load_key(icdev, 0, CardArea, buffer1);
                     result = rf_authentication(icdev, 0x00, CardArea);

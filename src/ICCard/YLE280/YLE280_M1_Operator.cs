@@ -86,9 +86,10 @@ namespace LocalService.Service.ICCard.YLE280
                         throw new Exception("读卡密码不符合规则，密码必须在0 ~ 9, a ~ f范围内。");
                     }
                     // This is the second and last attempt. A nonzero status now throws, and
-                    // finally still halts the card.
+                    // finally still halts the card. Only the first 12 characters of the password
+                    // are converted, so the key fits its six bytes.
                     byte[] passwordKey = new byte[6];
-                    byte[] passwordBytes = System.Text.Encoding.Default.GetBytes(CardPassword);
+                    byte[] passwordBytes = System.Text.Encoding.Default.GetBytes(CardPassword.Substring(0, Math.Min(CardPassword.Length, 12)) + "\0");
                     UB_Str2Hex(passwordBytes, passwordKey);
                     YLE280_TransKey(CardArea, passwordKey);
                     st = YLE280_Authentication(CardArea, CardArea * 4 + 3, 0);
@@ -125,12 +126,10 @@ namespace LocalService.Service.ICCard.YLE280
             }
             finally
             {
-                // Close, and with it UnLoadDll, runs only when halting returns 0. This runs on
-                // success and on exceptions.
-                if (YLE280_HaltCard() == 0)
-                {
-                    YLE280_Close();
-                }
+                // Close, and with it UnLoadDll, runs whatever halting returns, on success and on
+                // exceptions.
+                YLE280_HaltCard();
+                YLE280_Close();
             }
             return false;
         }
@@ -152,10 +151,8 @@ namespace LocalService.Service.ICCard.YLE280
             }
             finally
             {
-                if (YLE280_HaltCard() == 0)
-                {
-                    YLE280_Close();
-                }
+                YLE280_HaltCard();
+                YLE280_Close();
             }
             return false;
         }
@@ -168,15 +165,15 @@ namespace LocalService.Service.ICCard.YLE280
 
         private string ReadBlock(int cardArea)
         {
-            // The 30-byte buffers are converted to hex text by UB_Hex2Str, read as ASCII and
-            // decoded by HexToStr, which stops at the first NUL.
+            // The 30-byte read buffer becomes 60 characters of hex text by UB_Hex2Str, read as
+            // ASCII and decoded by HexToStr, which stops at the first NUL.
             byte[] readBuff = new byte[30];
             int status = YLE280_ReadBlock(cardArea, readBuff, 0);
             if (status != 0)
             {
                 throw new Exception("读数据失败!异常状态：" + status);
             }
-            Byte[] hex = new Byte[30];
+            Byte[] hex = new Byte[60];
             UB_Hex2Str(readBuff, 30, hex);
             string hexText = System.Text.Encoding.ASCII.GetString(hex);
             return HexToStr(hexText).Trim();
@@ -184,13 +181,13 @@ namespace LocalService.Service.ICCard.YLE280
 
         /// <summary>
         /// The first argument is a block number, not a sector. A null value is written as empty,
-        /// and surrounding spaces are trimmed before encoding. The reader takes the buffer as text
-        /// up to its NUL, so one ends it.
+        /// and surrounding spaces are trimmed before encoding. The reader takes a whole 16-byte
+        /// block, so a shorter value is padded with NULs to one.
         /// </summary>
         private bool WriteBlock(int CardArea, string value)
         {
             value = ((value == null) ? "" : value);
-            byte[] writeBuff = System.Text.Encoding.Default.GetBytes(value.Trim() + "\0");
+            byte[] writeBuff = System.Text.Encoding.Default.GetBytes(value.Trim().PadRight(16, '\0'));
             st = YLE280_WriteBlock(CardArea, writeBuff, 0);
             if (st != 0)
             {
