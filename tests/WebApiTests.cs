@@ -1,6 +1,9 @@
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Web.Http;
+using LocalService.Service.WebApi;
 using Xunit;
 
 namespace LocalService.Tests
@@ -70,6 +73,24 @@ namespace LocalService.Tests
             var reply = Client.Json(Client.Send(HttpMethod.Post, "Card/Sendout", Client.Card("7", 1, password: null)));
 
             Assert.True((bool)reply["IsSuccess"]);
+        }
+
+        [Fact]
+        public void Start_opens_the_server_after_ConfigRoutes_added_the_caller_s_routes()
+        {
+            var webApi = new WebApiBootstrap("19237");
+            webApi.ConfigRoutes(routes => routes.MapHttpRoute("Extra", "Extra/{action}"));
+            webApi.Start();
+            try
+            {
+                using (new TcpClient("127.0.0.1", 19237))
+                {
+                }
+            }
+            finally
+            {
+                webApi.Stop();
+            }
         }
 
         [Fact]

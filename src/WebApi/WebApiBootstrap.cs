@@ -28,8 +28,11 @@ namespace LocalService.Service.WebApi
 
         public void Start()
         {
-            this.ConfigRoutes(null);
-            httpServer.OpenAsync();
+            if (httpServer.Configuration.Routes.Count == 0)
+            {
+                this.ConfigRoutes(null);
+            }
+            httpServer.OpenAsync().Wait();
         }
 
         public void Stop()
