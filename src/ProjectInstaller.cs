@@ -26,7 +26,11 @@ namespace LocalService.Service
                     if (service != null)
                     {
                         if (service.Status == ServiceControllerStatus.Running)
+                        {
                             service.Stop();
+                            service.WaitForStatus(ServiceControllerStatus.Stopped);
+                        }
+                        service.Close();
 
                         var serviceProc = new Process
                         {
