@@ -18,7 +18,7 @@ namespace LocalService.Service.Controllers
         private bool CheckRequest(BaseCardRequest request, out string message)
         {
             // Sector must be 1 to 15; 0 and 16 are both rejected.
-            if (request.CardArea < 1 || request.CardArea > 15)
+            if (request == null || request.CardArea < 1 || request.CardArea > 15)
             {
                 message = "扇区必须是[1~15]之间的数字";
                 return false;

@@ -39,19 +39,20 @@ namespace LocalService.Service.ICCard
         /// <returns></returns>
         protected string HexToStr(string hexString)
         {
-            // Turns hex pairs into characters and cuts at the first NUL, e.g. "414200" gives "AB".
+            // Turns hex pairs into bytes, decodes them as StrToHex encoded them and cuts at the
+            // first NUL, e.g. "414200" gives "AB".
             string s = "";
             hexString = hexString.Replace(" ", "");
             if (hexString.Length % 2 != 0)
             {
-                hexString += " ";
+                hexString += "0";
             }
             byte[] returnBytes = new byte[hexString.Length / 2];
             for (int i = 0; i < returnBytes.Length; i++)
             {
-                string temp = char.ConvertFromUtf32(Convert.ToInt32(hexString.Substring(i * 2, 2), 16));
-                s += temp;
+                returnBytes[i] = Convert.ToByte(hexString.Substring(i * 2, 2), 16);
             }
+            s = Encoding.Default.GetString(returnBytes);
             if (s.IndexOf('\0') >= 0)
             {
                 s = s.Substring(0, s.IndexOf('\0'));
@@ -61,9 +62,8 @@ namespace LocalService.Service.ICCard
 
         #region   字符串到16进制
         /// <summary>
-        /// Empty input gives 32 zeros. Otherwise each byte is written with "X", so bytes below 0x10
-        /// give one digit; short results are right-padded with "0" to 32 characters, and longer
-        /// ones are not cut.
+        /// Empty input gives 32 zeros. Otherwise each byte is written as two hex digits; short
+        /// results are right-padded with "0" to 32 characters, and longer ones are not cut.
         /// </summary>
         protected string StrToHex(string str)
         {
@@ -77,7 +77,7 @@ namespace LocalService.Service.ICCard
                 byte[] bj = Encoding.Default.GetBytes(str);
                 for (int i = 0; i < bj.Length; i++)
                 {
-                    str1 = str1 + bj[i].ToString("X");
+                    str1 = str1 + bj[i].ToString("X2");
                 }
                 for (int j = str1.Length; j < 32; j++)
                 {
@@ -88,15 +88,15 @@ namespace LocalService.Service.ICCard
         }
         #endregion
         /// <summary>
-        /// Returns 1 if any character lies outside '0'..'f' in character order, 2 if the length is
-        /// not 6, and 0 otherwise.
+        /// Returns 1 if any character is not a hex digit, 2 if the length is not 6, and 0
+        /// otherwise.
         /// </summary>
         protected int StringHex(string str)
         {
             for (int i = 0; i < str.Length; i++)
             {
 
-                if (str[i] < '0' || str[i] > 'f')
+                if (!Uri.IsHexDigit(str[i]))
                     return 1;
             }
             if (str.Length != 6)

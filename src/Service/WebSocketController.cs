@@ -320,7 +320,7 @@ namespace LocalService.Service.Service
         {
             // Sector 0 is not accepted. With four blocks per sector, 1..15 keeps the operators on
             // blocks 4..63.
-            if (request.CardArea < 1 || request.CardArea > 15)
+            if (request == null || request.CardArea < 1 || request.CardArea > 15)
             {
                 message = "扇区必须是[1~15]之间的数字";
                 return false;
