@@ -6,7 +6,8 @@
 static int device;
 static int nextDevice;
 /* The reader's key slots: rf_load_key fills the one its mode names, rf_authentication uses it. */
-static unsigned char loadedKeys[8][CARD_BLOCKS / 4][6];
+#define KEY_SLOTS 8
+static unsigned char loadedKeys[KEY_SLOTS][CARD_BLOCKS / 4][6];
 
 static int open_device(void)
 {
@@ -69,9 +70,14 @@ short rf_card(int icdev, int mode, unsigned char *snr)
     return (short)m1_select(snr);
 }
 
+static int is_key_slot(int icdev, int mode, int secnr)
+{
+    return is_open(icdev) && mode >= 0 && mode < KEY_SLOTS && secnr >= 0 && secnr < CARD_BLOCKS / 4;
+}
+
 short rf_load_key(int icdev, int mode, int secnr, const unsigned char *keybuff)
 {
-    if (!is_open(icdev) || mode < 0 || mode >= 8 || secnr < 0 || secnr >= CARD_BLOCKS / 4)
+    if (!is_key_slot(icdev, mode, secnr))
         return -1;
     memcpy(loadedKeys[mode][secnr], keybuff, 6);
     return 0;
@@ -79,7 +85,7 @@ short rf_load_key(int icdev, int mode, int secnr, const unsigned char *keybuff)
 
 short rf_authentication(int icdev, int mode, int secnr)
 {
-    if (!is_open(icdev) || mode < 0 || mode >= 8 || secnr < 0 || secnr >= CARD_BLOCKS / 4)
+    if (!is_key_slot(icdev, mode, secnr))
         return -1;
     return (short)m1_authenticate(secnr, loadedKeys[mode][secnr]);
 }
