@@ -35,7 +35,7 @@ namespace LocalService.Service.ICCard.MHICFunc
 
         //关闭USB
         private delegate short MH_RF_U010_rf_usbcloseDelegate(int icdev);
-        private MH_RF_U010_rf_usbcloseDelegate HCE300_rf_usbclose;
+        private MH_RF_U010_rf_usbcloseDelegate MH_RF_U010_rf_usbclose;
 
         //验证卡密输入
         private delegate short MH_RF_U010_rf_load_keyDelegate(int icdev,int mode,int secnr,byte[] keybuff);
@@ -51,7 +51,7 @@ namespace LocalService.Service.ICCard.MHICFunc
 
         //十六进制和字符互转
         private delegate short MH_RF_U010_hex_aDelegate(byte[] hex, byte[] asc, int len);
-        private MH_RF_U010_hex_aDelegate MH_hex_a;
+        private MH_RF_U010_hex_aDelegate MH_RF_U010_hex_a;
 
         //写卡
         private delegate short MH_RF_U010_rf_writeDelegate(int icdev,int blocknr,byte[] databuff);
@@ -70,7 +70,6 @@ namespace LocalService.Service.ICCard.MHICFunc
         {
             try
             {
-                byte[] buff = new byte[30];
                 //1. 打开USB口
                 icdev = rf_usbopen();
                 // Zero or a negative value means the USB port could not be opened.
@@ -89,9 +88,8 @@ namespace LocalService.Service.ICCard.MHICFunc
                 {
                     throw new Exception("请求失败,请确认卡片放在读卡器的感应范围内。");
                 }
-                byte[] key = new byte[17];
                 byte[] buffer = new byte[7];
-                key = Encoding.ASCII.GetBytes("ffffffffffff");
+                byte[] key = Encoding.ASCII.GetBytes("ffffffffffff");
                 // a_hex packs the 12 key characters into the 6-byte key buffer.
                 a_hex(key, buffer, 12);
                 //3. 装载密码
@@ -101,9 +99,8 @@ namespace LocalService.Service.ICCard.MHICFunc
                 // CardPassword must hold at least 12 ASCII characters, since 12 are converted.
                 if (result != 0) //如果用第一区的id密码装载失败，则用自定义的密码
                 {
-                    byte[] key1 = new byte[17];
                     byte[] buffer1 = new byte[7];
-                    key1 = Encoding.ASCII.GetBytes(CardPassword);
+                    byte[] key1 = Encoding.ASCII.GetBytes(CardPassword);
                     a_hex(key1, buffer1, 12);
                     // The card is requested again before the second key is loaded, so the retry
                     // starts from a new selection.
@@ -290,8 +287,8 @@ namespace LocalService.Service.ICCard.MHICFunc
         protected virtual short rf_usbclose(int icdev)
         {
             short result = 100;
-            HCE300_rf_usbclose = Invoke("rf_usbclose", typeof(MH_RF_U010_rf_usbcloseDelegate)) as MH_RF_U010_rf_usbcloseDelegate;
-            if (HCE300_rf_usbclose != null) result= HCE300_rf_usbclose(icdev);
+            MH_RF_U010_rf_usbclose = Invoke("rf_usbclose", typeof(MH_RF_U010_rf_usbcloseDelegate)) as MH_RF_U010_rf_usbcloseDelegate;
+            if (MH_RF_U010_rf_usbclose != null) result= MH_RF_U010_rf_usbclose(icdev);
             UnLoadDll();
             return result;
         }
@@ -315,8 +312,8 @@ namespace LocalService.Service.ICCard.MHICFunc
         }
         private short hex_a(byte[] hex, byte[] asc, int len)
         {
-            MH_hex_a = Invoke("hex_a", typeof(MH_RF_U010_hex_aDelegate)) as MH_RF_U010_hex_aDelegate;
-            if (MH_hex_a != null) return MH_hex_a(hex,asc,len);
+            MH_RF_U010_hex_a = Invoke("hex_a", typeof(MH_RF_U010_hex_aDelegate)) as MH_RF_U010_hex_aDelegate;
+            if (MH_RF_U010_hex_a != null) return MH_RF_U010_hex_a(hex,asc,len);
             return 100;
         }
         private short rf_write(int icdev, int blocknr, byte[] databuff)
