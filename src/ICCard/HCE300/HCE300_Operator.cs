@@ -11,7 +11,6 @@ namespace LocalService.Service.ICCard.HCE300
     {
         string Message = "";
         private log4net.ILog log = log4net.LogManager.GetLogger(typeof(HCE300_Operator));
-        DLD dl = new DLD(); 
 
         #region 定义delegate方法及声明
 
@@ -29,7 +28,7 @@ namespace LocalService.Service.ICCard.HCE300
         private HCE300_ReadDelegate HCE300_Read;
 
         //写卡
-        private delegate int HCE300_WriteDelegate(int TrackNo,byte[] ReadData);
+        private delegate int HCE300_WriteDelegate(int TrackNo,byte[] WriteData);
         private HCE300_WriteDelegate HCE300_Write;
 
         #endregion
@@ -113,7 +112,6 @@ namespace LocalService.Service.ICCard.HCE300
             int icdev=0;
             try
             {
-                byte[] buff = new byte[30];
                 log.Info("打开设备：" + mPort.ToString());
                 icdev= Open(mPort);
                 // -11 means the device is already open. It is closed and opened once more, and a
@@ -149,13 +147,13 @@ namespace LocalService.Service.ICCard.HCE300
             string _cardStr1 = string.Empty;
             string _cardStr2 = string.Empty;
             string _cardStr3 = string.Empty;
-            bool flag=Handle(new Func<int, bool>(icdev =>
+            bool flag=Handle(icdev =>
             {
                 byte[] buff = new byte[250];
                 int res1 = Read(CardArea, buff);
                 if (!IsSuccess(res1)) throw new Exception("读卡失败,"+Message);
                 //.Net中的字符串是以Unicode编码方式存放的
-                string ss = System.Text.Encoding.ASCII.GetString(buff);
+                string ss = Encoding.ASCII.GetString(buff);
                 // Everything from the first NUL on is dropped before trimming, so "1234\0\0" gives
                 // "1234".
                 int firstNullIndex = ss.IndexOf('\0');
@@ -165,7 +163,7 @@ namespace LocalService.Service.ICCard.HCE300
                 }
                 _cardStr1 = ss.Trim();
                 return true;
-            }));
+            });
             cardStr1 = _cardStr1;
             cardStr2 = _cardStr2;
             cardStr3 = _cardStr3;
@@ -174,33 +172,33 @@ namespace LocalService.Service.ICCard.HCE300
 
         public override bool Write(string cardStr1, string cardStr2, string cardStr3)
         {
-            return Handle(new Func<int, bool>(icdev =>
+            return Handle(icdev =>
             {
                 // Only cardStr1 is written, to track CardArea, and the other strings are ignored.
                 // A null cardStr1 makes GetBytes throw ArgumentNullException. The reader takes the
                 // buffer as text up to its NUL, so one more zero byte ends it.
-                byte[] d2 = System.Text.Encoding.Default.GetBytes(cardStr1);
-                Array.Resize(ref d2, d2.Length + 1);
-                icdev = Write(CardArea, d2);
+                byte[] trackData = Encoding.Default.GetBytes(cardStr1);
+                Array.Resize(ref trackData, trackData.Length + 1);
+                icdev = Write(CardArea, trackData);
                 if (!IsSuccess(icdev)) throw new Exception("写卡失败,"+Message);
                 return true;
-            })); 
+            }); 
         }
 
         public override bool Clear()
         {
-            return Handle(new Func<int, bool>(icdev =>
+            return Handle(icdev =>
             {
                 return true;
-            }));
+            });
         }
 
         public override bool Sendout(string cardStr1, string cardStr2, string cardStr3)
         {
-            return Handle(new Func<int, bool>(icdev =>
+            return Handle(icdev =>
             {
                 return true;
-            }));
+            });
         }
 
         #region 调用dll的方法
@@ -224,10 +222,10 @@ namespace LocalService.Service.ICCard.HCE300
             if (HCE300_Read != null) return HCE300_Read(TrackNo, ReadData);
             return 100;
         }
-        private int Write(int TrackNo, byte[] ReadData)
+        private int Write(int TrackNo, byte[] WriteData)
         {
             HCE300_Write = Invoke("HCE300_Write", typeof(HCE300_WriteDelegate)) as HCE300_WriteDelegate;
-            if (HCE300_Write != null) return HCE300_Write(TrackNo, ReadData);
+            if (HCE300_Write != null) return HCE300_Write(TrackNo, WriteData);
             return 100;
         }
         #endregion
