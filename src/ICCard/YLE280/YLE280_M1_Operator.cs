@@ -163,32 +163,31 @@ namespace LocalService.Service.ICCard.YLE280
             return Write("", "", "");
         }
 
-        private string ReadBlock(int cardArea)
+        private string ReadBlock(int blockNo)
         {
             // The 30-byte read buffer becomes 60 characters of hex text by UB_Hex2Str, read as
             // ASCII and decoded by HexToStr, which stops at the first NUL.
             byte[] readBuff = new byte[30];
-            int status = YLE280_ReadBlock(cardArea, readBuff, 0);
+            int status = YLE280_ReadBlock(blockNo, readBuff, 0);
             if (status != 0)
             {
                 throw new Exception("读数据失败!异常状态：" + status);
             }
-            Byte[] hex = new Byte[60];
+            byte[] hex = new byte[60];
             UB_Hex2Str(readBuff, 30, hex);
             string hexText = System.Text.Encoding.ASCII.GetString(hex);
             return HexToStr(hexText).Trim();
         }
 
         /// <summary>
-        /// The first argument is a block number, not a sector. A null value is written as empty,
-        /// and surrounding spaces are trimmed before encoding. The reader takes a whole 16-byte
-        /// block, so a shorter value is padded with NULs to one.
+        /// A null value is written as empty, and surrounding spaces are trimmed before encoding.
+        /// The reader takes a whole 16-byte block, so a shorter value is padded with NULs to one.
         /// </summary>
-        private bool WriteBlock(int CardArea, string value)
+        private bool WriteBlock(int blockNo, string value)
         {
             value = ((value == null) ? "" : value);
             byte[] writeBuff = System.Text.Encoding.Default.GetBytes(value.Trim().PadRight(16, '\0'));
-            st = YLE280_WriteBlock(CardArea, writeBuff, 0);
+            st = YLE280_WriteBlock(blockNo, writeBuff, 0);
             if (st != 0)
             {
                 throw new Exception("写数据错误异常状态：" + st);
