@@ -45,14 +45,14 @@ namespace LocalService.Service.Service
 
                 List<string> macAddList = new List<string>();
 
-                NetworkInterface[] nii = NetworkInterface.GetAllNetworkInterfaces();
+                NetworkInterface[] adapters = NetworkInterface.GetAllNetworkInterfaces();
 
                 // PhysicalAddress.ToString gives bare hex digits. Only 12-digit (six-byte)
                 // addresses are kept, e.g. "001A2B3C4D5E" becomes "00-1A-2B-3C-4D-5E".
-                foreach (System.Net.NetworkInformation.NetworkInterface ni in nii)
+                foreach (NetworkInterface adapter in adapters)
                 {
                     //获取物理地址
-                    string physicalAddress = ni.GetPhysicalAddress().ToString();
+                    string physicalAddress = adapter.GetPhysicalAddress().ToString();
                     if (physicalAddress.Length == 12)
                     {
                         //拼接Mac字符串
@@ -138,20 +138,20 @@ namespace LocalService.Service.Service
                 cardOperator.CardArea = request.CardArea;
                 cardOperator.IsBeep = request.IsBeep;
 
-                string delegateStr1 = null, delegateStr2 = null, delegateStr3 = null;
+                string cardStr1 = null, cardStr2 = null, cardStr3 = null;
 
                 // code is 0 only when the operator returns true. Data is still built from whatever
                 // the three ref strings hold afterwards, which may be null.
-                result.code = cardOperator.Read(ref delegateStr1, ref delegateStr2, ref delegateStr3) ? 0 : 1;
+                result.code = cardOperator.Read(ref cardStr1, ref cardStr2, ref cardStr3) ? 0 : 1;
 
                 result.Data = new
                 {
-                    cardStr1= delegateStr1,
-                    cardStr2= delegateStr2,
-                    cardStr3= delegateStr3
+                    cardStr1= cardStr1,
+                    cardStr2= cardStr2,
+                    cardStr3= cardStr3
                 };
 
-                log.Info(string.Format("读卡成功：cardStr1->{0},cardStr2->{1},cardStr3->{2}", delegateStr1, delegateStr2, delegateStr3));
+                log.Info(string.Format("读卡成功：cardStr1->{0},cardStr2->{1},cardStr3->{2}", cardStr1, cardStr2, cardStr3));
 
                 //释放
                 cardOperator = null;
@@ -363,7 +363,7 @@ namespace LocalService.Service.Service
             //尴尬，json库输入反序列化的时候只能转string，不支持其他类型
             string tmp = Newtonsoft.Json.JsonConvert.SerializeObject(indata);
 
-            return (T)Newtonsoft.Json.JsonConvert.DeserializeObject(tmp, typeof(T));
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(tmp);
         }
     }
 }

@@ -38,7 +38,7 @@ namespace LocalService.Service.WebSocket
             {
                 try
                 {
-                    var msg = JsonConvert.DeserializeObject(value, typeof(WebSocketMsg)) as WebSocketMsg;
+                    var msg = JsonConvert.DeserializeObject<WebSocketMsg>(value);
                     NewMessageReceived(session, msg);
                 }
                 catch (Exception ex)
