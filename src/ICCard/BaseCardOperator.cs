@@ -13,7 +13,6 @@ namespace LocalService.Service.ICCard
     {
 
         private DLD dl = new DLD();
-        private string dllName = "";
         private ILog log = LogManager.GetLogger(typeof(BaseCardOperator));
 
         /// <summary>

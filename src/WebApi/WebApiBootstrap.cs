@@ -1,4 +1,3 @@
-using LocalService.Service.WebApi;
 using System;
 using System.Web.Http;
 using System.Web.Http.SelfHost;
