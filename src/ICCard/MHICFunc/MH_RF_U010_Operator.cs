@@ -191,7 +191,6 @@ namespace LocalService.Service.ICCard.MHICFunc
                     {
                         int i = 0;
                         byte[] buff = new byte[16];
-                        byte[] nbuff = new byte[32];
                         //字符串角默认为空
                         string hex = StrToHex(dict[k]);
                         // Each value must convert to at least 32 hex characters, which is one
@@ -209,7 +208,7 @@ namespace LocalService.Service.ICCard.MHICFunc
                             throw new Exception("数据必须为十六进制数。");
                         }
                         //十六进制的字符串转换为十六进制数
-                        nbuff = Encoding.ASCII.GetBytes(hex);
+                        byte[] nbuff = Encoding.ASCII.GetBytes(hex);
                         // Only the first 32 hex characters reach the card, so a longer value is
                         // cut off at 16 bytes.
                         a_hex(nbuff, buff, 32);
