@@ -72,7 +72,7 @@ short rf_card(int icdev, int mode, unsigned char *snr)
 
 static int is_key_slot(int icdev, int mode, int secnr)
 {
-    return is_open(icdev) && mode >= 0 && mode < KEY_SLOTS && secnr >= 0 && secnr < CARD_BLOCKS / 4;
+    return is_open(icdev) && mode >= 0 && mode < KEY_SLOTS && is_sector(secnr);
 }
 
 short rf_load_key(int icdev, int mode, int secnr, const unsigned char *keybuff)

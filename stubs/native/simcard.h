@@ -61,11 +61,16 @@ static int m1_select(unsigned char *serial)
     return 0;
 }
 
+static int is_sector(int sector)
+{
+    return sector >= 0 && sector < CARD_BLOCKS / 4;
+}
+
 /* Opens sector for reading and writing when key is its key A. */
 static int m1_authenticate(int sector, const unsigned char *key)
 {
     authSector = -1;
-    if (!selected || sector < 0 || sector >= CARD_BLOCKS / 4)
+    if (!selected || !is_sector(sector))
         return 1;
     card_load();
     if (memcmp(card + (sector * 4 + 3) * BLOCK_BYTES, key, 6) != 0)

@@ -69,7 +69,7 @@ int UB_Hex2Str(const unsigned char *inHex, int inLen, unsigned char *outStr)
 
 int YLE280_TransKey(int inSectorNo, const unsigned char *inKeybuff)
 {
-    if (!opened || inSectorNo < 0 || inSectorNo >= CARD_BLOCKS / 4)
+    if (!opened || !is_sector(inSectorNo))
         return 1;
     memcpy(transKeys[inSectorNo], inKeybuff, 6);
     return 0;
@@ -77,7 +77,7 @@ int YLE280_TransKey(int inSectorNo, const unsigned char *inKeybuff)
 
 int YLE280_Authentication(int inSectorNo, int inBlockNo, int inMode)
 {
-    if (!opened || inSectorNo < 0 || inSectorNo >= CARD_BLOCKS / 4 || inBlockNo / 4 != inSectorNo)
+    if (!opened || !is_sector(inSectorNo) || inBlockNo / 4 != inSectorNo)
         return 1;
     return m1_authenticate(inSectorNo, transKeys[inSectorNo]);
 }
